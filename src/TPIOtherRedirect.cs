@@ -340,7 +340,7 @@ namespace TPI.Web.UI.WebControls
 				string sql = "select * from CNKI_百库源数据 where 代码 ='" + EscapeSqlValue(m_ProductSign) + "'";
 
 					int count = 0;
-					TPI.RecordSet rdSet =  m_ConnItem.AddRecordSet(sql);//设置Client要查询的数据库
+					TPI.RecordSet rdSet =  m_ConnItem.OpenRecordSet(sql);//设置Client要查询的数据库
 					count = rdSet.GetCount();
 					if(count >= 1)
 					{
@@ -354,6 +354,7 @@ namespace TPI.Web.UI.WebControls
 								else
 									allDb = allDb+ ","+dbname;
 							}
+							rdSet.MoveNext();
 						}
 					}
 			}
@@ -421,7 +422,7 @@ namespace TPI.Web.UI.WebControls
 					DownOBJ.ProcessObjectSize(RecSet.GetValue("文件大小"));
 				
 				m_RecFileInfo.s_RecTableName = 
-					Client.GetRecordTableName(RecSet).ToLower();
+					RecSet.GetRecordTableName().ToLower();
 				SetProductID(RecSet,ref m_RecFileInfo);
 				//cfed库文件只有一页
 				if(m_RecFileInfo.s_RecTableName.IndexOf("cfed") >= 0)
@@ -505,58 +506,6 @@ namespace TPI.Web.UI.WebControls
 		}		
 		#endregion
 
-		#region		 获得题录文件名字段及题录文件名前缀
-		private string GetFileNameField(string s_TableName, out string l_DbPreFix)
-		{
-			string s_Return = null;
-			string s_Temp	= null;
-			l_DbPreFix = null;
-			if(s_TableName.Length >= 4)
-			{
-				s_Temp = s_TableName.Substring(0,4).ToLower();
-				switch(s_Temp)
-				{
-					case "cjfd":
-						s_Return = "文件名";
-						l_DbPreFix = "CJFD"; 
-						break;
-					case "cdmd":
-						s_Return = "引用文件";
-						l_DbPreFix = "CDMD"; 
-						break;
-					case "cpfd":
-						s_Return = "文件名";
-						l_DbPreFix = "CPFD"; 
-						break;
-					default: 
-						s_Return = "文件名";
-						l_DbPreFix =  s_TableName;
-						break;
-				}//switch
-				
-			}//if
-			else
-			{
-				s_Return = "文件名"; 
-			}
-			if(l_DbPreFix == null)
-			{
-					s_Temp = s_TableName.Substring(0,3);
-				string [] sCCNDTable = {"bf_","bg_","bh_","bi_","bj_","bk_"};
-				foreach(string s in sCCNDTable)
-				{
-					if(s == s_Temp)
-					{
-						s_Return = "文件名"; 
-						l_DbPreFix = "CCND"; 
-						break;
-					}
-				}
-			}//if
-			return s_Return;
-		}
-		#endregion
-		
 		#region		 处理本地服务器下载路径
 		private string ProcessRedictUrl(DownOBJ DownOBJ, RecFileInfo RecInfo,string strHostServerIP)
 		{

@@ -722,7 +722,7 @@ namespace TPI.Web.UI.WebControls
 
         protected string GetEncode()
         {
-            return TPI.EncodeInfo.Encode.GetEncode();
+            return TPI.Encode.GetEncode();
         }
 
         /// <summary>

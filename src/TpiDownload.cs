@@ -40,7 +40,7 @@ namespace TPI.Web.UI.WebControls
 
 		private DownLoad.RecFileInfo m_RecInfo;
 
-        private Common m_Common;
+        private Common m_Common = new Common();
 
         private ServerInfo m_ServerInfo;
 
@@ -208,6 +208,11 @@ namespace TPI.Web.UI.WebControls
 		private string[] arr_DownMode = {"server","download","client","xml"};
 		private string m_DownMode;
 		#endregion 局域变量
+
+		public TpiDownload()
+		{
+			m_DownParam = new OtherParam(true);
+		}
 
 		#region 公开属性
 		[DefaultValue(""), Description("局域网全文下载程序安装目录"), Category("下载属性"), Bindable(true)]
@@ -1638,6 +1643,24 @@ namespace TPI.Web.UI.WebControls
 			string checkconfig = DownOBJ.GetConfigValue("IsCheckLocal");
 			if(checkconfig == "false")
 				m_DownParam.IsCheckLocal = false;
+		}
+
+		//初始化本地下载页面：独立下载程序用 PribezaFullTextDown 的页面，否则用本应用目录下的页面；保留属性设置的页面
+		private void InitLocalUrl()
+		{
+			LocalDownFile tLocFile = m_IsIndependentDown ? new LocalDownFile(true) : new LocalDownFile(m_AppPath);
+			m_LocFile.Local_CAJDownUrl = GetLocalUrl(m_LocFile.Local_CAJDownUrl, tLocFile.Local_CAJDownUrl);
+			m_LocFile.Local_PDFDownUrl = GetLocalUrl(m_LocFile.Local_PDFDownUrl, tLocFile.Local_PDFDownUrl);
+			m_LocFile.Local_SendMailUrl = GetLocalUrl(m_LocFile.Local_SendMailUrl, tLocFile.Local_SendMailUrl);
+			m_LocFile.Local_CAADownURL = GetLocalUrl(m_LocFile.Local_CAADownURL, tLocFile.Local_CAADownURL);
+			m_LocFile.Local_NHDownUrl = GetLocalUrl(m_LocFile.Local_NHDownUrl, tLocFile.Local_NHDownUrl);
+			m_LocFile.Local_CATDownUrl = GetLocalUrl(m_LocFile.Local_CATDownUrl, tLocFile.Local_CATDownUrl);
+			m_LocFile.Local_CPFDDownUrl = GetLocalUrl(m_LocFile.Local_CPFDDownUrl, tLocFile.Local_CPFDDownUrl);
+		}
+
+		private string GetLocalUrl(string strUrl, string strDefaultUrl)
+		{
+			return (strUrl == null || strUrl == "") ? strDefaultUrl : strUrl;
 		}
 
 		//初始化资源变量

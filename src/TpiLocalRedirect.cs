@@ -1059,7 +1059,7 @@ public class TpiLocalRedirect: TpiDownOutTable
 
         private void InitSecrecy()
         {
-            if(m_CdmdSecrecy!=null && m_CdmdSecrecy!="")
+            if(m_CdmdSecrecy==null || m_CdmdSecrecy=="")
                 m_CdmdSecrecy="一级,内部交流,内部,秘密,绝密,机密,保密,C级,C,C,B,A,02,***";
         }
 

@@ -71,7 +71,7 @@ namespace TPI.Web.UI.WebControls.DownLoad
                 return (Encoding) HttpContext.Current.Application["_ENCODE"];
             }
             Encoding Instance = IsGBEnCode ? Encoding.GetEncoding("gb2312") : Encoding.Default;
-            HttpContext.Current.Application["_ENCODEMODE"] = Instance;
+            HttpContext.Current.Application["_ENCODE"] = Instance;
             return Instance;
         }
 
@@ -604,9 +604,31 @@ namespace TPI.Web.UI.WebControls.DownLoad
             return objResponse;
         }
 
+        /// <summary>
+        /// The size of the file at FileUrl, read as CheckUrl reads it: the response's
+        /// ContentLength. A WebException is logged and gives null.
+        /// </summary>
         public string GetFileSizeByUrl(string FileUrl)
         {
-            return null;
+            try
+            {
+                HttpWebRequest objRquest = (HttpWebRequest) WebRequest.Create(FileUrl);
+                WebProxy proxyObj = this.CreateWebProxy();
+                if (proxyObj != null)
+                {
+                    objRquest.Proxy = proxyObj;
+                }
+                HttpWebResponse objResponse = (HttpWebResponse) objRquest.GetResponse();
+                string strFileSize = objResponse.ContentLength.ToString();
+                objResponse.Close();
+                return strFileSize;
+            }
+            catch (WebException e)
+            {
+                this.WriteLog(FileUrl + "\r\n 请求异常!");
+                this.WriteLog(e.Message);
+                return null;
+            }
         }
 
         public string GetFileMode()

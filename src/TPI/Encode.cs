@@ -167,7 +167,7 @@ namespace TPI
 		{
 			if(sPath == null || sPath.Trim() == "")
 				return sPath;
-			string strEncode = TPI.EncodeInfo.Encode.GetEncode();
+			string strEncode = TPI.Encode.GetEncode();
 			if(strEncode == "gb")
 				return sPath;
 			string Name,Path;

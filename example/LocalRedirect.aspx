@@ -1,0 +1,2 @@
+<%@ Page Language="C#" %>
+<tpi:TpiLocalRedirect runat="server" />
