@@ -1,2 +1,2 @@
-<%@ Page Language="C#" %>
+<%@ Page Language="C#" ContentType="text/html; charset=utf-8" %>
 <tpi:TpiLocalRedirect runat="server" />
