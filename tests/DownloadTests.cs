@@ -37,9 +37,8 @@ public class DownloadTests
 		Reader reader = new Reader();
 		string strKeepSecret = "alert(\"本文不能下载（保密文献或下载链接已过期）！\");";
 		//超过 12 小时的链接
-		string strOld = Links.Download("CJFD2005.JSJX200501001", "", 0, "JSJX").Replace("fileinfo=" + Links.Item("FileName", "CJFD2005.JSJX200501001"), "fileinfo=" + Links.OldFileName("CJFD2005.JSJX200501001", 43200));
-		Assert.Contains(strKeepSecret, reader.Text(strOld));
-		Assert.DoesNotContain(strKeepSecret, reader.Text(strOld.Replace("fileinfo=" + Links.OldFileName("CJFD2005.JSJX200501001", 43200), "fileinfo=" + Links.OldFileName("CJFD2005.JSJX200501001", 43000))));
+		Assert.Contains(strKeepSecret, reader.Text(Links.Download("CJFD2005.JSJX200501001", "", 0, "JSJX", 43200)));
+		Assert.DoesNotContain(strKeepSecret, reader.Text(Links.Download("CJFD2005.JSJX200501001", "", 0, "JSJX", 43000)));
 		//全禁的期刊
 		Assert.Contains(strKeepSecret, reader.Text(Links.Download("CJFD2005.MMXB200502003", "", 0, "MMXB")));
 		//只有邮件标志：转向发送邮件的请求

@@ -94,13 +94,13 @@ public static class Links
 		return Code.urlSetItem("", strKey, strValue);
 	}
 
-	//读者的下载页链接（TpiDownload 独立模式）
-	public static string Download(string strDiscFile, string strDFlag, double Price, string strPykm)
+	//读者的下载页链接（TpiDownload 独立模式），iAge 秒之前生成
+	public static string Download(string strDiscFile, string strDFlag, double Price, string strPykm, int iAge = 0)
 	{
 		string strInfo = Item("PC", Price.ToString());
 		foreach(string s in new string[] { "DC=1", "UR=True", "UT=1" })
 			strInfo = Code.urlSetItem(strInfo, s.Split('=')[0], s.Split('=')[1]);
-		return "CNKIFullTextDown/PubDownLoad.aspx?fileinfo=" + Item("FileName", strDiscFile) + "&dflag=" + strDFlag
+		return "CNKIFullTextDown/PubDownLoad.aspx?fileinfo=" + (iAge == 0 ? Item("FileName", strDiscFile) : OldFileName(strDiscFile, iAge)) + "&dflag=" + strDFlag
 			+ "&filepage=" + Item("FilePage", "12") + "&pinfo=" + strInfo + "&UID=reader&pid=cjfd&dbcode=CJFD&filetitle=t&pykm=" + strPykm;
 	}
 
