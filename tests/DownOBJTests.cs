@@ -124,7 +124,7 @@ public class DownOBJTests
 		CTpiGlobals ConnItem = o.BuildConnect(true);
 		object[,] arrCases = {
 			{ "GWKM", false, 2 }, { "YJKM", false, 3 }, { "LAKM", false, 4 }, { "GQKM", true, 4 },
-			{ "DTKM", false, 1 }, { "WXKM", true, 0 }, { "NOSUCH", true, 0 }, { "", true, 0 },
+			{ "DTKM", false, 1 }, { "SQKM", false, 4 }, { "WXKM", true, 0 }, { "NOSUCH", true, 0 }, { "", true, 0 },
 		};
 		for(int i = 0; i < arrCases.GetLength(0); i++)
 		{
@@ -133,6 +133,8 @@ public class DownOBJTests
 			Assert.Equal((int)arrCases[i, 2], iToDo);
 		}
 		int iNone;
+		//规则表读不出时不放行
+		Assert.False(o.SearchProhibit("QJKM", "NO_SUCH_TABLE", ConnItem, out iNone));
 		Assert.False(o.SearchProhibit("QJKM", "", ConnItem, out iNone));
 		Assert.Contains("没有设置禁止上网文件", Web.Written());
 	}

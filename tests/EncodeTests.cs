@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.IO;
+using System.Resources;
 using System.Web;
 using System.Web.UI;
 using TPI;
@@ -45,6 +46,9 @@ public class EncodeTests
 		Assert.Equal("images/down/en/a.gif", Encode.GetLanguagePath("images/down/a.gif"));
 		Assert.Equal("en/a.gif", Encode.GetLanguagePath("a.gif"));
 		Assert.Equal("全文", Encode.GetLanguageValue("全文"));
+		Assert.Equal("User name", Encode.GetString("TpiDownload", "strings", "DownUser"));
+		//单参数的形式读它自己的 TPIDetail.strings（本程序集没有），不沿用上面的资源
+		Assert.Throws<MissingManifestResourceException>(() => Encode.GetString("DownUser"));
 		Assert.Equal("User name", Encode.GetString("TpiDownload", "strings", "DownUser"));
 	}
 

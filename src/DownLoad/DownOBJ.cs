@@ -574,6 +574,7 @@ namespace TPI.Web.UI.WebControls.DownLoad
                 objResponse = (HttpWebResponse) objRquest.GetResponse();
                 if (objResponse.StatusCode != HttpStatusCode.OK)
                 {
+                    objResponse.Close();
                     return null;
                 }
                 if ((strConntentType = objResponse.GetResponseHeader("Content-Type")) != null)
@@ -591,12 +592,17 @@ namespace TPI.Web.UI.WebControls.DownLoad
 
                         case "text/html":
                             bRetVal = false;
+                            objResponse.Close();
                             return null;
                     }
                 }
             }
             catch (WebException excw)
             {
+                if (excw.Response != null)
+                {
+                    excw.Response.Close();
+                }
                 new ErrorMsgClass().ShowAlertMsg(excw.ToString(), 1);
                 bRetVal = false;
                 return null;
@@ -625,6 +631,10 @@ namespace TPI.Web.UI.WebControls.DownLoad
             }
             catch (WebException e)
             {
+                if (e.Response != null)
+                {
+                    e.Response.Close();
+                }
                 this.WriteLog(FileUrl + "\r\n 请求异常!");
                 this.WriteLog(e.Message);
                 return null;
@@ -871,9 +881,9 @@ namespace TPI.Web.UI.WebControls.DownLoad
                 new ErrorMsgClass().ShowAlertMsgByCode("4052", 1);
                 return false;
             }
+            RecordSet iRs = null;
             try
             {
-                RecordSet iRs = null;
                 // Single quotes in the key are doubled so the value stays inside the SQL string
                 // literal.
                 string SQL = "SELECT * FROM " + inTableName + " WHERE 拼音刊名='" + inPYKM.Replace("'", "''") + "'";
@@ -938,7 +948,14 @@ namespace TPI.Web.UI.WebControls.DownLoad
                 {
                     if (ProhibitConditions.ToUpper().StartsWith("SQL"))
                     {
-                        ConditionValue = ProhibitConditions.Substring(0, ProhibitConditions.IndexOf(":") + 1);
+                        ConditionValue = ProhibitConditions.Substring(ProhibitConditions.IndexOf(":") + 1);
+                        // An "SQL:condition" rule blocks when the journal's row meets the condition.
+                        iRs = ConnItem.OpenRecordSet(SQL + " AND (" + ConditionValue + ")");
+                        if (iRs.GetCount() > 0)
+                        {
+                            RetFlag = false;
+                        }
+                        iRs.Close();
                     }
                     else if (ProhibitConditions.ToUpper().StartsWith("DATE"))
                     {
@@ -967,8 +984,13 @@ namespace TPI.Web.UI.WebControls.DownLoad
             }
             catch (Exception ex)
             {
-                // Any failure is logged, and the RetFlag value held at that moment is returned.
+                // Any failure is logged, the record set is closed and the journal is refused.
                 this.WriteLog(ex.Message);
+                if (iRs != null)
+                {
+                    iRs.Close();
+                }
+                RetFlag = false;
             }
             return RetFlag;
         }
@@ -1009,6 +1031,7 @@ namespace TPI.Web.UI.WebControls.DownLoad
                     }
                     else
                     {
+                        objResponse.Close();
                         retCnt = -2;
                         return retCnt;
                     }
@@ -1070,6 +1093,7 @@ namespace TPI.Web.UI.WebControls.DownLoad
                         tConntent.AbsoluteUri = ((HttpWebResponse) e.Response).ResponseUri.AbsoluteUri;
                         tConntent.StatusCode = ((HttpWebResponse) e.Response).StatusCode;
                         tConntent.StatusDescription = ((HttpWebResponse) e.Response).StatusDescription;
+                        e.Response.Close();
                     }
                     if (tConntent.AbsoluteUri == "")
                     {
@@ -1231,6 +1255,10 @@ namespace TPI.Web.UI.WebControls.DownLoad
             }
             catch (Exception e)
             {
+                if ((e is WebException) && (((WebException) e).Response != null))
+                {
+                    ((WebException) e).Response.Close();
+                }
                 retCnt = 3;
                 this.WriteLog(url + "\r\n 请求失败!");
                 this.WriteLog(e.Message);
@@ -1465,6 +1493,7 @@ namespace TPI.Web.UI.WebControls.DownLoad
             if (CodeUtility != null)
             {
                 CodeUtility = null;
+                this.CodeUtility = null;
             }
         }
 
@@ -1473,6 +1502,7 @@ namespace TPI.Web.UI.WebControls.DownLoad
             if (OLEObj != null)
             {
                 OLEObj = null;
+                this.OLEObj = null;
             }
         }
 

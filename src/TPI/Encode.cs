@@ -3,6 +3,7 @@ using System.Configuration;
 
 using System.Resources;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Web;
 
 namespace TPI
@@ -65,13 +66,18 @@ namespace TPI
             return strEncoding;
 		}
 
+		// Both overloads share the static manager and encoding, so one request at a time uses them.
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public static string GetString(string strKey)
 		{
 			// The resource manager is static and reused until the resolved encoding differs from
-			// the one it was built for; only then is it rebuilt for the new language.
-			if(m_ResourceManager==null || strEncode != GetEncode())
+			// the one it was built for, or it was built by the three-argument overload for another
+			// file; only then is it rebuilt.
+			if(m_ResourceManager==null || strEncode != GetEncode() || strNamespace != null || strBaseName != null)
 			{
                 strEncode = GetEncode();
+                strNamespace = null;
+                strBaseName = null;
                 string strFileName = null;
                 switch (strEncode.ToLower())
                 {
@@ -100,6 +106,8 @@ namespace TPI
             return strResult;
 		}
 
+		// Both overloads share the static manager and encoding, so one request at a time uses them.
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public static string GetString(string sNamespace, string sBaseName, string strKey)
 		{
 			// Same reuse rule as the one-argument overload, but a change of namespace or base name
