@@ -47,10 +47,10 @@ namespace TPI.Web.UI.WebControls
         protected bool m_IsIndependentDown = true;
 
         /// <summary>
-        /// The date is taken once when the control is constructed. It uses the server's short date
-        /// format, which may contain characters such as '/'.
+        /// The date is taken once when the control is constructed, as yyyy-MM-dd whatever the
+        /// server's culture.
         /// </summary>
-        protected string m_LogFileName = "C:\\CAJTMP\\down\\download_" + System.DateTime.Today.ToShortDateString() + ".log";
+        protected string m_LogFileName = "C:\\CAJTMP\\down\\download_" + System.DateTime.Today.ToString("yyyy-MM-dd") + ".log";
 
 
         public TpiDownOutTable()
@@ -79,7 +79,7 @@ namespace TPI.Web.UI.WebControls
 
         [
         Category("下载属性"),
-        DefaultValue(false),
+        DefaultValue(true),
         Bindable(false),
         Description("是否使用独立下载应用程序 PRIBEZAFullTextDown 处理全文下载")
         ]
@@ -608,7 +608,7 @@ namespace TPI.Web.UI.WebControls
                 WriteTableStyle(output, m_tablecss, m_cellpadding, m_cellspacing, m_tablebgcolor);
                 WriteTrStart(output, "#f9f9f9");
                 WriteTdStart(output, "600");
-                output.Write("<span color=red>");
+                output.Write("<span style='color:red'>");
                 // The message is written without HTML encoding.
                 output.Write(strError);
                 output.Write("</span>");
@@ -625,7 +625,7 @@ namespace TPI.Web.UI.WebControls
             WriteTableStyle(output, m_tablecss, m_cellpadding, m_cellspacing, m_tablebgcolor);
             WriteTrStart(output, "#f9f9f9");
             WriteTdStart(output, "600");
-            output.Write("<span color=red>");
+            output.Write("<span style='color:red'>");
             output.Write(strError);
             output.Write("</span>");
             WriteTdEnd(output);

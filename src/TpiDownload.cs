@@ -387,6 +387,8 @@ namespace TPI.Web.UI.WebControls
 
 			if(in_DiscNumber != null && in_DiscNumber != "")		//如果有光盘号信息
 				s_DNs = in_DiscNumber.Split(';');
+			else
+				return null;
 
 			// 生成查询字符串
 			int len = s_DNs.Length;
@@ -408,7 +410,7 @@ namespace TPI.Web.UI.WebControls
 				while(dr.Read())
 				{
 					sPath = (dr.GetValue(1)!=null)?dr.GetValue(1).ToString():null;
-					if(sPath != null || sPath != "")
+					if(sPath != null && sPath != "")
 					{
 						switch(in_DownFlag)
 						{
@@ -1209,9 +1211,9 @@ namespace TPI.Web.UI.WebControls
 						}
 					}
 
-					//替换下载页面名称
+					//替换下载页面名称：跳转时转到带 get=yes 的下载程序地址
 					{
-						GetRemoteFile(DownOBJ, RegxFileTitle(oConntent.AbsoluteUri,tParam.s_FileTitle), this.m_DownMode);
+						GetRemoteFile(DownOBJ, RegxFileTitle(bIsRedirect ? sUrl : oConntent.AbsoluteUri,tParam.s_FileTitle), this.m_DownMode);
 					}
 				}
 				else if(bIsStop)
@@ -1545,7 +1547,7 @@ namespace TPI.Web.UI.WebControls
 			bool bResult = true;
 			try
 			{
-				if(UID != null || UID != "")
+				if(UID != null && UID != "")
 				{
 					if(m_ConnItem.TPILoginObjEx.Init(UID) != 1)
 						bResult = false;

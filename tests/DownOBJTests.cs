@@ -106,6 +106,8 @@ public class DownOBJTests
 		Assert.Equal(strDir + "\\2005099999.KDH", o.IsExitFile(strDir, "2005099999.nh", out IsFound));
 		Assert.Null(o.IsExitFile(strDir, "2005000000", out IsFound));
 		Directory.Delete(strDir, true);
+		//没有光盘号：找不到
+		Assert.Null(new TpiDownload().GetExistFileName("", "JSJX200501001", null, "pdfdown"));
 	}
 
 	[Fact]

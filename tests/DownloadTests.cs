@@ -49,7 +49,7 @@ public class DownloadTests
 	public void Independent_NoServerHasFile_ErrorTableWithReason()
 	{
 		string strPage = new Reader().Text(Links.Download("CJFD2005.JSJX200501002", "", 0, "JSJX"));
-		Assert.Contains("<span color=red>[篇名]: t", strPage);
+		Assert.Contains("<span style='color:red'>[篇名]: t", strPage);
 		Assert.Contains("@127.0.0.1|8088|/cjfdsearch/downloadnew.asp|OK|没有找到全文文件 CJFD2005.JSJX200501002|OK", strPage);
 	}
 

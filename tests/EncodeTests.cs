@@ -71,9 +71,10 @@ public class EncodeTests
 		string strHtml = sw.ToString();
 		Assert.Contains("<TITLE> 标题 </TITLE>\r\n<LINK href='a.css' type='text/css' rel='stylesheet'>\r\n<meta http-equiv=\"refresh\"", strHtml);
 		Assert.Contains("<table width=\"96%\" cellpadding=\"0\" cellspacing=\"1\" align=\"center\" id='t'>\r\n<tr bgcolor=\"#ffffff\" height=\"22\">\r\n<td width=\"100\" nowrap>\r\n</td>\r\n</tr>\r\n</table>", strHtml);
-		Assert.Contains("<td width=\"600\">\r\n<span color=red>出错了</span></td>", strHtml);
+		Assert.Contains("<td width=\"600\">\r\n<span style='color:red'>出错了</span></td>", strHtml);
 		Assert.DoesNotContain("不写出", strHtml);
 		Assert.EndsWith("</BODY></HTML>", strHtml);
+		Assert.DoesNotContain("/", t.下载日志文件名);
 
 		t.奇数行颜色 = Color.FromArgb(10, 200, 5);
 		Assert.Equal("#0ac805", t.m_oddnumbercolor);
