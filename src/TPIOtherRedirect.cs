@@ -17,7 +17,7 @@ namespace TPI.Web.UI.WebControls
 	///		下载架构控件
 	/// </summary>
 	[DefaultPropertyAttribute("下载页路径")]
-	[ToolboxData("<{0}:TPIOtherRedirect runat=server></{0}:TpiLocalRedirect>")]
+	[ToolboxData("<{0}:TPIOtherRedirect runat=server></{0}:TPIOtherRedirect>")]
 	public class TPIOtherRedirect : TpiDownOutTable
 	{
 		//下载架构控件
@@ -323,12 +323,14 @@ namespace TPI.Web.UI.WebControls
 				}
 				else
 				{
+					Client.Close();
 					ClearPuIDAndTName(ref m_RecFileInfo);
 					return m_RecFileInfo;
 				}
 			}
 			else
 			{
+				Client.Close();
 				ClearPuIDAndTName(ref m_RecFileInfo);
 				return m_RecFileInfo;
 			}
@@ -451,6 +453,8 @@ namespace TPI.Web.UI.WebControls
 			}
 			catch
 			{
+				m_RecFileInfo.s_FileTitle = "";
+				ClearPuIDAndTName(ref m_RecFileInfo);
 			}
 			finally
 			{
@@ -810,8 +814,8 @@ namespace TPI.Web.UI.WebControls
 			WriteTdStart(output,字段列表的宽度);
 			output.Write(strPage);
 			WriteTdEnd(output);
-			}
 			WriteTrEnd(output);	//写入一行
+			}
 			WriteTableEnd(output);
 			output.Write(ReadFile(sFile2));			//写入文件尾
 		}
@@ -873,6 +877,7 @@ namespace TPI.Web.UI.WebControls
 					+ "&catalog=" + strCatalog;
 				if(i > 0 && i%iSlipPage == 0)
 				{
+					WriteTrEnd(output);
 					if(even)
 					{
 						WriteTrStart(output,m_evennumbercolor);
@@ -919,7 +924,7 @@ namespace TPI.Web.UI.WebControls
 			sbResult.Append("}\r\n");
 			sbResult.Append("</style>\r\n");
 			sbResult.Append("<TABLE width='100%' height='100%' border='0' cellpadding='0' cellspacing='1' bgcolor='#CCCCCC'>\r\n");
-			sbResult.Append("  <form id='download' method='post' runat='server' action='' target='_blank' onsubmit='return checkform();'\r\n");
+			sbResult.Append("  <form id='download' method='post' runat='server' action='' target='_blank' onsubmit='return checkform();'>\r\n");
 			sbResult.Append("    <TR> \r\n");
 			sbResult.Append("      <TD height='219' valign='top' bgcolor='#FFFFFF'> <TABLE cellSpacing='0' cellPadding='0' width='358' border='0'>\r\n");
 			sbResult.Append("          <TBODY>\r\n");

@@ -321,12 +321,14 @@ public class TpiLocalRedirect: TpiDownOutTable
                     }
                     else
                     {
+                       r2.Close();
                        ClearPuIDAndTName(ref m_RecFileInfo);
                        return m_RecFileInfo;
                     }
             }
             else
             {
+               r2.Close();
                ClearPuIDAndTName(ref m_RecFileInfo);
                return m_RecFileInfo;
             }
@@ -422,6 +424,8 @@ public class TpiLocalRedirect: TpiDownOutTable
             }
             catch
             {
+                m_RecFileInfo.s_FileTitle="";
+                ClearPuIDAndTName(ref m_RecFileInfo);
             }
             finally 
             {
@@ -636,7 +640,7 @@ public class TpiLocalRedirect: TpiDownOutTable
  
             if(m_IsIndependentDown==false) SetDownCache(RecFileInfo,Context.Session.Timeout*60);
             
-            if(arrCatalog==null) return;
+            if(arrCatalog==null || arrCatalog.Count==0) return;
 
             string ContUrlHead=m_AppPath+m_Head;
             string ContUrlFoot=m_AppPath+m_Footer;
@@ -701,9 +705,9 @@ public class TpiLocalRedirect: TpiDownOutTable
                 WriteTdStart(output, 字段列表的宽度);
                 output.Write(tPageNum);
                 WriteTdEnd(output);
+                WriteTrEnd(output);
             }
 
-            WriteTrEnd(output);
             WriteTableEnd(output);
 
             output.Write(ReadFile(ContUrlFoot));
@@ -797,6 +801,7 @@ public class TpiLocalRedirect: TpiDownOutTable
 
                 if(loop>0 && loop%columns==0 )
                 {
+                    WriteTrEnd(output);
                     if(DispColor)
                     {
                         WriteTrStart(output,m_evennumbercolor);
@@ -859,7 +864,7 @@ public class TpiLocalRedirect: TpiDownOutTable
 				"</style>\r\n");
   
 			sb.Append("<TABLE width='100%' height='100%' border='0' cellpadding='0' cellspacing='1' bgcolor='#CCCCCC'>\r\n");
-			sb.Append("  <form id='download' method='post' runat='server' action='' target='_blank' onsubmit='return checkform();'\r\n");
+			sb.Append("  <form id='download' method='post' runat='server' action='' target='_blank' onsubmit='return checkform();'>\r\n");
 			sb.Append("    <TR> \r\n");
 			sb.Append("      <TD height='219' valign='top' bgcolor='#FFFFFF'> <TABLE cellSpacing='0' cellPadding='0' width='358' border='0'>\r\n");
 			sb.Append("          <TBODY>\r\n");

@@ -1,3 +1,4 @@
+using System.Net;
 using System.Text.RegularExpressions;
 using CNKIOTHERENCRYLib;
 using Xunit;
@@ -7,6 +8,12 @@ using Xunit;
 public class RedirectTests
 {
 	static readonly OtherEncryClass Other = new OtherEncryClass();
+
+	//每个表格行都关闭
+	static void RowsClosed(string strHtml)
+	{
+		Assert.Equal(Regex.Matches(strHtml, "<tr").Count, Regex.Matches(strHtml, "</tr>").Count);
+	}
 
 	static string Local(string strDiscFile, string strMore)
 	{
@@ -21,6 +28,7 @@ public class RedirectTests
 		string strFrame = reader.Text(strLink);
 		Assert.Contains("name='username'", strFrame);
 		Assert.Contains("name='password'", strFrame);
+		Assert.Contains("onsubmit='return checkform();'>", strFrame);
 
 		Assert.EndsWith("RetError.aspx?ErrorStringUrl=NoRightDownloadUrl&ErrorString=NoRightDownload", Reader.Location(reader.Post(strLink, "username=reader&password=pw")));
 
@@ -43,6 +51,8 @@ public class RedirectTests
 		Assert.Contains("用户名不能为空", reader.Post(Local("CJFD2005.JSJX200501001", ""), "username=&password=pw").Content.ReadAsStringAsync().Result);
 		reader.SignIn(Local("CJFD2005.JSJX200501001", ""));
 		Assert.Equal("<script language='javascript'>\r\nalert(\"没有找到要下载的文献！\");\r\nwindow.close();\r\n</script>", reader.Text(Local("CJFD2005.NOSUCH0001", "")).Trim());
+		//检索服务器上没有的表：查询失败也是找不到
+		Assert.Contains("没有找到要下载的文献", reader.Text(Local("CJFD2005.JSJX200501001", "").Replace("cjfdtotal", "cjfd2099")));
 	}
 
 	[Fact]
@@ -50,7 +60,9 @@ public class RedirectTests
 	{
 		Reader reader = new Reader().SignIn(Local("CJFD2005.JSJX200501001", ""));
 		reader.Pay(true, 0);
-		MatchCollection chapters = Regex.Matches(reader.Text(Local("CJFD2005.JSJX200501001", "&dflag=catalog")), "href='([^']*)'");
+		string strChapters = reader.Text(Local("CJFD2005.JSJX200501001", "&dflag=catalog"));
+		RowsClosed(strChapters);
+		MatchCollection chapters = Regex.Matches(strChapters, "href='([^']*)'");
 		Assert.Equal(3, chapters.Count);
 		//最后一章的页码延伸到全文的页数
 		string[] arrRanges = { "1-2", "3-7", "8-12" };
@@ -67,6 +79,9 @@ public class RedirectTests
 		Assert.Equal(3, pages.Count);
 
 		Assert.Equal("对不起,本篇文章无法抽取目录.请您使用在线阅读!", reader.Text(Local("CJFD2005.JSJX200501002", "&dflag=catalog")).Trim());
+		//目录没有章节标记；30 页分成两行
+		Assert.Equal(HttpStatusCode.OK, reader.Get(Local("CJFD2005.JSJX200501003", "&dflag=catalog")).StatusCode);
+		RowsClosed(reader.Text(Local("CJFD2005.JSJX200501003", "&dflag=downpage")));
 	}
 
 	[Fact]
@@ -74,7 +89,7 @@ public class RedirectTests
 	{
 		Reader reader = new Reader();
 		string strLink = "OtherRedirect.aspx?filename=" + Other.Encode("CJFD2005.JSJX200501001") + "&product=CNKI";
-		Assert.Contains("name='username'", reader.Text(strLink));
+		Assert.Contains("onsubmit='return checkform();'>", reader.Text(strLink));
 		Assert.EndsWith("ErrorString=NoRightDownload", Reader.Location(reader.Post(strLink, "username=reader&password=pw")));
 		reader.Pay(true, 0);
 		Assert.Equal(Site.Root + "docdown/pubdownload.aspx?dk=U_reader_F_JSJX200501001_P_1_12_D_", Reader.Location(reader.Get(strLink)));
@@ -86,6 +101,8 @@ public class RedirectTests
 			Reader.Location(reader.Get("OtherRedirect.aspx?filename=" + Other.Encode("CDMD2005.2005012345.nh") + "&product=CNKI")));
 
 		string strCatalog = reader.Text(strLink + "&dflag=catalog");
+		RowsClosed(strCatalog);
+		RowsClosed(reader.Text("OtherRedirect.aspx?filename=" + Other.Encode("CJFD2005.JSJX200501003") + "&product=CNKI&dflag=downpage"));
 		Assert.Contains("href=\"" + Site.Root + "docdown/pubdownload.aspx?dk=U_reader_F_JSJX200501001_P_1_12_D_catalog&amp;filerange=", strCatalog);
 		Assert.Contains("&amp;catalog=", strCatalog);
 	}
@@ -99,5 +116,6 @@ public class RedirectTests
 		Assert.EndsWith("RetError.aspx?ErrorString=-1100", Reader.Location(reader.Get("OtherRedirect.aspx?filename=" + Other.Encode("CJFD2005.JSJX200501001"))));
 		//不是这种加密的链接：找不到文献
 		Assert.Contains("没有找到要下载的文献", reader.Text("OtherRedirect.aspx?filename=JSJX200501001&product=CNKI"));
+		Assert.Contains("没有找到要下载的文献", reader.Text("OtherRedirect.aspx?filename=" + Other.Encode("CJFD2005.JSJX200501001") + "&product=CNKI&tablename=cjfd2099"));
 	}
 }

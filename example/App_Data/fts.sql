@@ -6,6 +6,7 @@ INSERT INTO cjfdtotal VALUES ('数字图书馆全文下载服务的设计', 'JSJ
 	'引言#@@#|全文下载#1-2' || char(13,10) || '下载服务的结构#@@#|计费|权限#3-7' || char(13,10) || '结论#@@#|总结#8-9',
 	'356K', 'JSJX', 'TP391', '', '10.3969/j.issn.1000-0001.2005.01.001');
 INSERT INTO cjfdtotal VALUES ('期刊全文的分页浏览', 'JSJX200501002', 'CJFD2005', '13-20', '8', '', '120K', 'JSJX', 'TP391', '', '');
+INSERT INTO cjfdtotal VALUES ('没有章节标记的目录与三十页全文', 'JSJX200501003', 'CJFD2005', '21-50', '30', '全文', '300K', 'JSJX', 'TP391', '', '');
 INSERT INTO cjfdtotal VALUES ('禁止上网期刊中的一篇文章', 'MMXB200502003', 'CJFD2005', '21-25', '5', '', '80K', 'MMXB', 'TN918', '', '');
 INSERT INTO cjfdtotal VALUES ('只能邮件发送的期刊文章', 'YJXB200503004', 'CJFD2005', '30-33', '4', '', '60K', 'YJXB', 'R73', '', '');
 
