@@ -64,7 +64,7 @@ namespace TPIManager
 		public int GetFtsServerPort()
 		{
 			string strValue = ConfigurationManager.AppSettings["FtsServerPort"];
-			return (strValue == null || Convert.ToInt32(strValue, 10) < 0) ? 0x11d7 : Convert.ToInt32(strValue, 10);
+			return (strValue == null || Convert.ToInt32(strValue, 10) < 0) ? 4567 : Convert.ToInt32(strValue, 10);
 		}
 
 		public string GetFtsServerUserName()

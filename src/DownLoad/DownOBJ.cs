@@ -198,7 +198,7 @@ namespace TPI.Web.UI.WebControls.DownLoad
 
         /// <summary>
         /// Builds a safe download file name. Any run of characters other than CJK, Latin letters,
-        /// digits, '.' and space becomes '_'. Names longer than 42 (0x2a) characters keep 21 at
+        /// digits, '.' and space becomes '_'. Names longer than 42 characters keep 21 at
         /// each end with "_省略_" between them; for example, a 50-character name becomes 21 + 4 + 21
         /// = 46 characters. Null, empty or "download" yields a new GUID instead.
         /// </summary>
@@ -208,7 +208,7 @@ namespace TPI.Web.UI.WebControls.DownLoad
             {
                 inString = Regex.Replace(inString, @"[^\u4e00-\u9fa5A-Za-z\. 0-9]+", "_", RegexOptions.IgnoreCase);
                 inString = this.FilterInvalidPathChars(inString);
-                int maxLimit = 0x2a;
+                int maxLimit = 42;
                 inString = inString.Replace("\t", "");
                 inString = inString.Replace("\r", "");
                 inString = inString.Replace("\n", "");
@@ -457,17 +457,17 @@ namespace TPI.Web.UI.WebControls.DownLoad
 
         public string GetUserServerIP()
         {
-            string FtsServerIP = null;
-            FtsServerIP = this.GetConfigValue("UserServerIP");
-            if (FtsServerIP == null)
+            string UserServerIP = null;
+            UserServerIP = this.GetConfigValue("UserServerIP");
+            if (UserServerIP == null)
             {
-                FtsServerIP = "127.0.0.1";
+                UserServerIP = "127.0.0.1";
             }
-            return FtsServerIP;
+            return UserServerIP;
         }
 
         /// <summary>
-        /// Negative or missing ports fall back to 0x11d7. A non-numeric value throws.
+        /// Negative or missing ports fall back to 4567. A non-numeric value throws.
         /// </summary>
         public int GetFtsServerPort()
         {
@@ -479,7 +479,7 @@ namespace TPI.Web.UI.WebControls.DownLoad
                     return n;
                 }
             }
-            return 0x11d7;
+            return 4567;
         }
 
         public string GetFtsServerUserName()
@@ -1014,7 +1014,7 @@ namespace TPI.Web.UI.WebControls.DownLoad
                     HttpWebResponse objResponse;
                     HttpWebRequest objRquest = (HttpWebRequest) WebRequest.Create(url);
                     // Times out after 20000 ms.
-                    objRquest.Timeout = 0x4e20;
+                    objRquest.Timeout = 20000;
                     WebProxy proxyObj = this.CreateWebProxy();
                     if (proxyObj != null)
                     {
@@ -1055,10 +1055,10 @@ namespace TPI.Web.UI.WebControls.DownLoad
                             if (!this.CheckHead(tConntent.ConntentBody))
                             {
                                 tConntent.ConntentBody = tConntent.ConntentBody + sr.ReadToEnd();
-                                // Only bodies longer than 0x5000 (20480) characters are inspected
+                                // Only bodies longer than 20480 characters are inspected
                                 // further. Such a body counts as success only if it contains an
                                 // HTML tag past the first character.
-                                if (tConntent.ConntentBody.Length > 0x5000)
+                                if (tConntent.ConntentBody.Length > 20480)
                                 {
                                     retCnt = this.IsHtml(tConntent.ConntentBody) ? 1 : -1;
                                 }
@@ -1552,16 +1552,16 @@ namespace TPI.Web.UI.WebControls.DownLoad
 
         public string GetRegisterURL()
         {
-            string chongzhiURL = this.GetConfigValue("RegisterUrl");
-            if (chongzhiURL != null)
+            string registerURL = this.GetConfigValue("RegisterUrl");
+            if (registerURL != null)
             {
-                chongzhiURL = chongzhiURL.Trim();
+                registerURL = registerURL.Trim();
             }
             else
             {
-                chongzhiURL = "";
+                registerURL = "";
             }
-            return chongzhiURL;
+            return registerURL;
         }
 
         public string GetInstitutionRegUrl()
@@ -1625,9 +1625,8 @@ namespace TPI.Web.UI.WebControls.DownLoad
                         IsOK = true;
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
-                    string errMsg = ex.Message.ToString();
                     this.IsWriteLogPass = false;
                 }
             }
