@@ -51,7 +51,7 @@ namespace TPI.Web.UI.WebControls
 		private string   m_LANDownDir = "";			//局域网全文下载程序安装目录
 		private string   m_DiskPathMdb = "";		//全文下载页面路径信息文件
 		private string   m_DetractRequestUrl = "DetractRequestUrl.aspx";	//转发下载程序的URL
-		private string   m_SetAppCacheUrl = "RetError.aspx";	//错误转向页面URL
+		private string   m_ErrorUrl = "RetError.aspx";	//错误转向页面URL
 		private bool	 m_IsCheckProhibit = true;	//是否检查禁止上网文章
 		private bool     m_IsCheckSend = true;		//是否尝试使用Send方式查找全文
 		private string   m_ErrorCode = "0";			//错误代码，供错误跟踪使用
@@ -305,8 +305,8 @@ namespace TPI.Web.UI.WebControls
 		[Category("下载属性"), DefaultValue(""), Bindable(false), Description("出错服务器的URL")]
 		public string 出错服务器的URL
 		{
-			get { return m_SetAppCacheUrl; }
-			set { m_SetAppCacheUrl = value; }
+			get { return m_ErrorUrl; }
+			set { m_ErrorUrl = value; }
 		}
 		[Category("下载属性"), Description("转发远程下载文件请求的接口文件"), DefaultValue(""), Bindable(false)]
 		public string 转发下载接口文件
@@ -1032,7 +1032,7 @@ namespace TPI.Web.UI.WebControls
 					else
 					{
 						ErrorMsg.ErrorMsgClass ep = new ErrorMsg.ErrorMsgClass();
-						ep.ShowAlertMsgByCode(strErrCode.ToString(), 1);
+						ep.ShowAlertMsgByCode(strErrCode, 1);
 					}
 
 					bLastResult = false;
@@ -1063,7 +1063,7 @@ namespace TPI.Web.UI.WebControls
 							else
 							{
 								ErrorMsg.ErrorMsgClass ep = new ErrorMsg.ErrorMsgClass();
-								ep.ShowAlertMsgByCode(strErrCode.ToString(), 1);
+								ep.ShowAlertMsgByCode(strErrCode, 1);
 							}
 
 							bLastResult = false;
@@ -1084,7 +1084,7 @@ namespace TPI.Web.UI.WebControls
 							else
 							{
 								ErrorMsg.ErrorMsgClass ep = new ErrorMsg.ErrorMsgClass();
-								ep.ShowAlertMsgByCode(strErrCode.ToString(), 1);
+								ep.ShowAlertMsgByCode(strErrCode, 1);
 							}
 
 							bLastResult = false;
@@ -1152,7 +1152,7 @@ namespace TPI.Web.UI.WebControls
 					else
 					{
 						ErrorMsg.ErrorMsgClass ep = new ErrorMsg.ErrorMsgClass();
-						ep.ShowAlertMsgByCode(strErrCode.ToString(), 1);
+						ep.ShowAlertMsgByCode(strErrCode, 1);
 					}
 					bLastResult = false;
 					return bLastResult;
@@ -1182,7 +1182,7 @@ namespace TPI.Web.UI.WebControls
 							else
 							{
 								ErrorMsg.ErrorMsgClass ep = new ErrorMsg.ErrorMsgClass();
-								ep.ShowAlertMsgByCode(strErrCode.ToString(), 1);
+								ep.ShowAlertMsgByCode(strErrCode, 1);
 							}
 
 							bLastResult = false;
@@ -1203,7 +1203,7 @@ namespace TPI.Web.UI.WebControls
 							else
 							{
 								ErrorMsg.ErrorMsgClass ep = new ErrorMsg.ErrorMsgClass();
-								ep.ShowAlertMsgByCode(strErrCode.ToString(), 1);
+								ep.ShowAlertMsgByCode(strErrCode, 1);
 							}
 
 							bLastResult = false;
@@ -1258,7 +1258,7 @@ namespace TPI.Web.UI.WebControls
 			else
 				strRequUrl = new Uri(tConntent.AbsoluteUri);
 			string content = DownOBJ.RegexDownError(tConntent.ConntentBody);
-			ss= string.Format(ss,strRequUrl.Host.ToString(),strRequUrl.Port.ToString(),strRequUrl.AbsolutePath.ToString(),
+			ss= string.Format(ss,strRequUrl.Host,strRequUrl.Port.ToString(),strRequUrl.AbsolutePath,
 				tConntent.StatusCode,content,tConntent.StatusDescription);
 			return ss;
 		}
@@ -1281,7 +1281,7 @@ namespace TPI.Web.UI.WebControls
 		{
 			Param.itemFileRange = this.Page.Request["filerange"];
 			if(Param.itemFileRange != null && Param.itemFileRange != "")
-				Param.s_FilePageRange = ((CjnStrObject.ISTR)DownOBJ.CodeUtility).urlGetItem(Param.itemFileRange, "Filerange");
+				Param.s_FilePageRange = DownOBJ.CodeUtility.urlGetItem(Param.itemFileRange, "Filerange");
 			else
 				Param.s_FilePageRange = this.Page.Request["filerange"];
 
@@ -1341,7 +1341,7 @@ namespace TPI.Web.UI.WebControls
 					Param.s_TableName = this.Page.Request.Form["dbcode"];
 
 				if(Param.itemFileInfo != null && Param.itemFileInfo != "")
-					Param.s_FilePage = ((CjnStrObject.ISTR)DownOBJ.CodeUtility).urlGetItem(Param.itemFileInfo, "FilePage");
+					Param.s_FilePage = DownOBJ.CodeUtility.urlGetItem(Param.itemFileInfo, "FilePage");
 				else
 					Param.s_FilePage = this.Page.Request["filepage"];
 
@@ -1367,7 +1367,7 @@ namespace TPI.Web.UI.WebControls
 
 				//用于做文件是否有效的判断
 				//Timestamp    : 时间戳
-				Param.iTimeStamp = ((CjnStrObject.ISTR)DownOBJ.CodeUtility).urlTimeOut(Param.itemFileName);
+				Param.iTimeStamp = DownOBJ.CodeUtility.urlTimeOut(Param.itemFileName);
 				if(Param.iTimeStamp >= 43200)
 				{
 					//上次下载时间过长
@@ -1476,10 +1476,10 @@ namespace TPI.Web.UI.WebControls
 			//处理产品信息
 			if(Param.itemProduct != null && Param.itemProduct != "")
 			{
-				m_DownInfo.d_Price = System.Convert.ToDouble(((CjnStrObject.ISTR)DownOBJ.CodeUtility).urlGetItem(Param.itemProduct, "PC"));
-				m_DownInfo.d_Discount = System.Convert.ToDouble(((CjnStrObject.ISTR)DownOBJ.CodeUtility).urlGetItem(Param.itemProduct, "DC"));
-				m_DownInfo.b_UserRight = System.Convert.ToBoolean(((CjnStrObject.ISTR)DownOBJ.CodeUtility).urlGetItem(Param.itemProduct, "UR"));
-				m_DownInfo.i_UserType = System.Convert.ToInt16(((CjnStrObject.ISTR)DownOBJ.CodeUtility).urlGetItem(Param.itemProduct, "UT"));
+				m_DownInfo.d_Price = System.Convert.ToDouble(DownOBJ.CodeUtility.urlGetItem(Param.itemProduct, "PC"));
+				m_DownInfo.d_Discount = System.Convert.ToDouble(DownOBJ.CodeUtility.urlGetItem(Param.itemProduct, "DC"));
+				m_DownInfo.b_UserRight = System.Convert.ToBoolean(DownOBJ.CodeUtility.urlGetItem(Param.itemProduct, "UR"));
+				m_DownInfo.i_UserType = System.Convert.ToInt16(DownOBJ.CodeUtility.urlGetItem(Param.itemProduct, "UT"));
 			}
 			else		//如果用户状态是trial，价格折扣，就应该为零
 			{
@@ -1565,7 +1565,7 @@ namespace TPI.Web.UI.WebControls
 		//处理Session中保存的内容：解密
 		private string FileNameDeCode(string DownFlag, string ParamItem, DownLoad.DownOBJ DownOBJ)
 		{	
-			string strDeCodeFileName = ((CjnStrObject.ISTR)DownOBJ.CodeUtility).urlGetItem(ParamItem, "FileName");
+			string strDeCodeFileName = DownOBJ.CodeUtility.urlGetItem(ParamItem, "FileName");
 			return strDeCodeFileName;
 		}
 
@@ -1573,7 +1573,7 @@ namespace TPI.Web.UI.WebControls
 		private string FileNameEnCode(string DownFlag, string DeCodeFileName, DownLoad.DownOBJ DownOBJ)
 		{
 			string strEnCodeFileName = "";
-			strEnCodeFileName = ((CjnStrObject.ISTR)DownOBJ.CodeUtility).urlSetItem(strEnCodeFileName, "FileName", DeCodeFileName);
+			strEnCodeFileName = DownOBJ.CodeUtility.urlSetItem(strEnCodeFileName, "FileName", DeCodeFileName);
 			return strEnCodeFileName;
 		}
 
