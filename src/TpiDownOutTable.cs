@@ -309,7 +309,7 @@ namespace TPI.Web.UI.WebControls
             {
                 m_firsttdcolor = value;
                 // Setting the Color also refreshes the hex string that the rendering code writes.
-                m_oddnumbercolor = TPI.Web.UI.WebControls.TpiDownOutTable.ColorToHexString(m_firsttdcolor);
+                m_oddnumbercolor = ColorToHexString(m_firsttdcolor);
             }
         }
 
@@ -328,7 +328,7 @@ namespace TPI.Web.UI.WebControls
             set
             {
                 m_lasttdcolor = value;
-                m_evennumbercolor = TPI.Web.UI.WebControls.TpiDownOutTable.ColorToHexString(m_lasttdcolor);
+                m_evennumbercolor = ColorToHexString(m_lasttdcolor);
             }
         }
 
@@ -347,7 +347,7 @@ namespace TPI.Web.UI.WebControls
             set
             {
                 tablecolor = value;
-                m_tablebgcolor = TPI.Web.UI.WebControls.TpiDownOutTable.ColorToHexString(tablecolor);
+                m_tablebgcolor = ColorToHexString(tablecolor);
             }
         }
 
@@ -366,7 +366,7 @@ namespace TPI.Web.UI.WebControls
             set
             {
                 tbodycolor = value;
-                m_tbodycolor = TPI.Web.UI.WebControls.TpiDownOutTable.ColorToHexString(tbodycolor);
+                m_tbodycolor = ColorToHexString(tbodycolor);
             }
         }
 

@@ -1,5 +1,3 @@
-using System.Runtime.CompilerServices;
-
 namespace TPI.Web.UI.WebControls.DownLoad
 {
 	/// <summary>
