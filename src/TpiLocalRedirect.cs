@@ -288,7 +288,7 @@ public class TpiLocalRedirect: TpiDownOutTable
         }
 		private DownLoad.RecFileInfo GetFileInfo(string sDiscFN,string sTableName,out string DBPreFix)
 		{
-            TPI.Client r2=new TPI.Client();
+            TPI.Client Client=new TPI.Client();
 			
 			TPI.RecordSet RsSet=null;
             DBPreFix=null;
@@ -304,7 +304,7 @@ public class TpiLocalRedirect: TpiDownOutTable
                return m_RecFileInfo;
             }
 
-            if(r2.Connect(m_ConnItem.GetFtsServerIP(),m_ConnItem.GetFtsServerPort(),m_ConnItem.GetFtsServerUserName(),m_ConnItem.GetFtsServerPsw())==false)
+            if(Client.Connect(m_ConnItem.GetFtsServerIP(),m_ConnItem.GetFtsServerPort(),m_ConnItem.GetFtsServerUserName(),m_ConnItem.GetFtsServerPsw())==false)
              return m_RecFileInfo;
 
             m_RecFileInfo.s_FilePage="";
@@ -321,14 +321,14 @@ public class TpiLocalRedirect: TpiDownOutTable
                     }
                     else
                     {
-                       r2.Close();
+                       Client.Close();
                        ClearPuIDAndTName(ref m_RecFileInfo);
                        return m_RecFileInfo;
                     }
             }
             else
             {
-               r2.Close();
+               Client.Close();
                ClearPuIDAndTName(ref m_RecFileInfo);
                return m_RecFileInfo;
             }
@@ -349,7 +349,7 @@ public class TpiLocalRedirect: TpiDownOutTable
 
 
             try
-            {   RsSet=r2.OpenRecordSet(strSql);
+            {   RsSet=Client.OpenRecordSet(strSql);
                 iCount=RsSet.GetCount();
                 if(iCount<=0)
                 {
@@ -358,11 +358,7 @@ public class TpiLocalRedirect: TpiDownOutTable
                 }
 
 
-                string myString1 = "";
-                string myString2 = "";
-                myString1 = "篇名,显示题名,题名,英文篇名,英文题名,英文论文题名,年鉴中文名,分类号,密级,拼音刊名,页,页数,目录,文件大小,物理页码,专辑代码,专题代码";
-                RsSet.SetCacheFields(myString1);
-                myString2 = RsSet.Handler.ToString();
+                RsSet.SetCacheFields(selectSql);
 
                 RsSet.MoveFirst();
                 m_RecFileInfo.s_RecTableName=RsSet.GetRecordTableName();
@@ -430,7 +426,7 @@ public class TpiLocalRedirect: TpiDownOutTable
             finally 
             {
                 if(RsSet!=null) RsSet.Close();
-                r2.Close();
+                Client.Close();
             }
 			return m_RecFileInfo;
 		}
@@ -441,7 +437,7 @@ public class TpiLocalRedirect: TpiDownOutTable
 		private bool SetProductID(TPI.RecordSet RsSet,ref DownLoad.RecFileInfo tRecFileInfo)
 		{
 			bool bRetVal=true;
-            if(Equals(m_ConnItem.TPILoginObj.IsGusestLogin(),true))
+            if(m_ConnItem.TPILoginObj.IsGusestLogin())
             {
                  ClearPuIDAndTName(ref tRecFileInfo);
                 DownOBJ.WriteLog("GetRecordProductId 函数返回值：GUEST用户"+tRecFileInfo.s_ProductID);
@@ -449,7 +445,7 @@ public class TpiLocalRedirect: TpiDownOutTable
             }
 			try 
 			{
-				tRecFileInfo.s_ProductID=m_ConnItem.TPILoginObj.GetRecordProductId((TPI.RecordSet) RsSet,1);
+				tRecFileInfo.s_ProductID=m_ConnItem.TPILoginObj.GetRecordProductId(RsSet,1);
 				if(tRecFileInfo.s_ProductID!=null)
 				{
 					tRecFileInfo.s_ProductID=tRecFileInfo.s_ProductID.ToLower();
@@ -480,7 +476,7 @@ public class TpiLocalRedirect: TpiDownOutTable
 		{
             System.Text.StringBuilder sbURL=new System.Text.StringBuilder();
 
-            string u=null;
+            string sUrlParam=null;
             
             sbURL.Append(tDownOBJ.ProcessHttpUrl(RecInfo.s_DownIP,RecInfo.s_DownPath,m_ServerInfo));
             sbURL.Append("?fileinfo=");
@@ -490,17 +486,17 @@ public class TpiLocalRedirect: TpiDownOutTable
 
             if(RecInfo.s_FilePage!=null && RecInfo.s_FilePage!="")
             {
-                String tFN=RecInfo.s_FilePage;
-                tFN=tDownOBJ.CodeUtility.urlSetItem(tFN,"FilePage",tFN);
+                String tItem=RecInfo.s_FilePage;
+                tItem=tDownOBJ.CodeUtility.urlSetItem(tItem,"FilePage",tItem);
 
-                sbURL.Append("&filepage="+tFN);
+                sbURL.Append("&filepage="+tItem);
             }
             if(RecInfo.s_FilePageRange!=null && RecInfo.s_FilePageRange!="" )
             {
-                string tFN=RecInfo.s_FilePageRange;
-                tFN=tDownOBJ.CodeUtility.urlSetItem(tFN,"Filerange",tFN);
+                string tItem=RecInfo.s_FilePageRange;
+                tItem=tDownOBJ.CodeUtility.urlSetItem(tItem,"Filerange",tItem);
 
-                sbURL.Append("&filerange="+tFN);
+                sbURL.Append("&filerange="+tItem);
             }
 
 			if(RecInfo.s_Pykm!=null && RecInfo.s_Pykm!="")
@@ -530,12 +526,12 @@ public class TpiLocalRedirect: TpiDownOutTable
             if (m_ConnItem.TPILoginObj.UserID!=null && m_ConnItem.TPILoginObj.UserID !="")
                 sbURL.Append("&UID="+m_ConnItem.TPILoginObj.UserID);
 
-            u=tDownOBJ.CodeUtility.urlSetItem(u,"PC",RecInfo.d_Price.ToString());
-            u=tDownOBJ.CodeUtility.urlSetItem(u,"DC",RecInfo.d_Discount.ToString());
-            u=tDownOBJ.CodeUtility.urlSetItem(u,"UR",RecInfo.b_UserRight.ToString());
-            u=tDownOBJ.CodeUtility.urlSetItem(u,"UT",RecInfo.i_UserType.ToString());
+            sUrlParam=tDownOBJ.CodeUtility.urlSetItem(sUrlParam,"PC",RecInfo.d_Price.ToString());
+            sUrlParam=tDownOBJ.CodeUtility.urlSetItem(sUrlParam,"DC",RecInfo.d_Discount.ToString());
+            sUrlParam=tDownOBJ.CodeUtility.urlSetItem(sUrlParam,"UR",RecInfo.b_UserRight.ToString());
+            sUrlParam=tDownOBJ.CodeUtility.urlSetItem(sUrlParam,"UT",RecInfo.i_UserType.ToString());
 
-            sbURL.Append("&pinfo="+u);
+            sbURL.Append("&pinfo="+sUrlParam);
 
                         
             if(m_RecFileInfo.s_DOI!=null && m_RecFileInfo.s_DOI!="")
@@ -692,7 +688,7 @@ public class TpiLocalRedirect: TpiDownOutTable
                     WriteTrStart(output,m_oddnumbercolor);
                 
                 WriteTdStart(output);
-                if(Equals(RecFileInfo.b_UserRight,true))
+                if(RecFileInfo.b_UserRight)
                 {
                     output.Write("<a class='RollLink' target='_blank' href='" + sHrefUrl+"'>");
                     output.Write(AutoConvertToBG(tTitle));
@@ -727,7 +723,7 @@ public class TpiLocalRedirect: TpiDownOutTable
 
                     sr=new System.IO.StreamReader(strFileName,System.Text.Encoding.Default);
 
-                    strRet=(string)sr.ReadToEnd();
+                    strRet=sr.ReadToEnd();
 
                     sr.Close();
 
@@ -1158,15 +1154,15 @@ public class TpiLocalRedirect: TpiDownOutTable
 
             strFileName = strFileName.ToLower();
             char[] tmp = strFileName.ToCharArray(0, 4);
-            bool bType = false;
+            bool bNotNumber = false;
             foreach (char t in tmp)
             {
                 if (!Char.IsNumber(t))
                 {
-                    bType = true; break;
+                    bNotNumber = true; break;
                 }
             }
-            if (!bType)
+            if (!bNotNumber)
                 strFileName += ".nh";
             return strFileName;
         }
@@ -1264,7 +1260,7 @@ public class TpiLocalRedirect: TpiDownOutTable
 
                 
 
-                if(m_RecFileInfo.s_DownFlag != "catalog" &&  (!bLoginOK || Equals(m_ConnItem.TPILoginObj.IsGusestLogin(),true) ) )
+                if(m_RecFileInfo.s_DownFlag != "catalog" &&  (!bLoginOK || m_ConnItem.TPILoginObj.IsGusestLogin() ) )
                 {
                     bool bLoginSucess=false;
                     if(m_LoginFlag<1) 
@@ -1412,7 +1408,7 @@ public class TpiLocalRedirect: TpiDownOutTable
                     }
                     else
                     {
-						if(Equals(m_IsIndependentDown,true))
+						if(m_IsIndependentDown)
 						{
                             m_RedirectUrl = DownOBJ.AddParam( "filetitle",m_RecFileInfo.s_FileTitle, true,m_RedirectUrl) ;
                             m_RedirectUrl = DownOBJ.AddParam( "dbcode",m_Param.DBCode, true,m_RedirectUrl) ;
