@@ -299,7 +299,7 @@ namespace TPI.Web.UI.WebControls
 			DBPreFix = null;
 			string sSql = null;
 			int position = 0;
-			string cFileName = null;
+			string sDiscNumber = null;
 			string sFileName = null;
 			string allDb = null;
 			//连接全文检索服务器
@@ -318,7 +318,7 @@ namespace TPI.Web.UI.WebControls
 				
 				if(position >= 0 && position + 1 < sDiscFN.Length)
 				{
-					cFileName = sDiscFN.Substring(0,position);
+					sDiscNumber = sDiscFN.Substring(0,position);
 					sFileName = sDiscFN.Substring(position + 1);
 				}
 				else
@@ -401,7 +401,6 @@ namespace TPI.Web.UI.WebControls
 				}
 				
 				RecSet.SetCacheFields("篇名,显示题名,题名,英文篇名,英文题名,英文论文题名,分类号,密级,拼音刊名,页,页数,目录,文件大小,物理页码,光盘号,文件名");
-				string CacheField = RecSet.Handler + "";
 				RecSet.MoveFirst();
 				m_RecFileInfo.s_FileTitle = DownOBJ.GetRsSetValue("篇名,显示题名,题名,英文篇名,英文题名,英文论文题名",RecSet);
 
@@ -446,9 +445,9 @@ namespace TPI.Web.UI.WebControls
 					sFileName != null && sFileName.Length > 11)
 				{
 					sFileName = sFileName.Substring(0,11) + ".nh";
-					m_RecFileInfo.s_DiskNumber = cFileName;
+					m_RecFileInfo.s_DiskNumber = sDiscNumber;
 					m_RecFileInfo.s_FileName = sFileName;
-					m_DiscFileNameDecode = cFileName + "." + sFileName;
+					m_DiscFileNameDecode = sDiscNumber + "." + sFileName;
 				}
 			}
 			catch
@@ -492,9 +491,9 @@ namespace TPI.Web.UI.WebControls
 					else
 					{
 						//返回空值 不一定报错
-						int s_ErrorCode = m_ConnItem.TPILoginObj.GetErrorCode();
-						if(s_ErrorCode != 0 && s_ErrorCode != -1)
-							tRecFileInfo.s_ErrorCode = s_ErrorCode.ToString();
+						int iErrorCode = m_ConnItem.TPILoginObj.GetErrorCode();
+						if(iErrorCode != 0 && iErrorCode != -1)
+							tRecFileInfo.s_ErrorCode = iErrorCode.ToString();
 						else
 							ClearPuIDAndTName(ref tRecFileInfo);						
 						DownOBJ.WriteLog("GetRecordProductId函数返回空值：" + tRecFileInfo.s_ErrorCode);
@@ -754,16 +753,16 @@ namespace TPI.Web.UI.WebControls
 			string strPage = null;
 			string strUrl = null;
 			string strTemp = null;
-			string strMid = ProcessRedictUrl(DownOBJ,RecFileInfo);
+			string strContentUrl = ProcessRedictUrl(DownOBJ,RecFileInfo);
 			if(RecFileInfo.s_FileTitle != null && RecFileInfo.s_FileTitle != "")
-				strMid += "&filetitle=" + HttpUtility.UrlEncode(RecFileInfo.s_FileTitle);
+				strContentUrl += "&filetitle=" + HttpUtility.UrlEncode(RecFileInfo.s_FileTitle);
 		if(!m_IsIndependentDown)
 			SetDownCache(RecFileInfo, HttpContext.Current.Session.Timeout * 60);
 			if(arrCatalog == null || arrCatalog.Count == 0)
 				return;
-			string sFile1 = m_AppPath + m_Head;
-			string sFile2 = m_AppPath + m_Footer;
-			output.Write(ReadFile(sFile1));			//写入文件头
+			string sHeadFile = m_AppPath + m_Head;
+			string sFootFile = m_AppPath + m_Footer;
+			output.Write(ReadFile(sHeadFile));			//写入文件头
 			strTemp = (string)arrCatalog[0];
 			output.Write("<p class=" + m_HeadCSS+ ">&nbsp;&nbsp;" + AutoConvertToBG(RecFileInfo.s_FileTitle) + "</p>");
 			WriteTableStart(output,"96%",表格cellpadding象素,表格cellspacing象素);	//写入文章表格头
@@ -771,7 +770,7 @@ namespace TPI.Web.UI.WebControls
 			
 			for(int i=0; i<iRecNum ; i++)
 			{
-				strUrl = strMid;
+				strUrl = strContentUrl;
 				strTemp = arrCatalog[i].ToString();
 				strCatalog = strTemp.Substring(0,strTemp.IndexOf("#"));
 				strCatalog = strCatalog.Replace("\t","&nbsp;&nbsp;&nbsp;&nbsp;");
@@ -817,7 +816,7 @@ namespace TPI.Web.UI.WebControls
 			WriteTrEnd(output);	//写入一行
 			}
 			WriteTableEnd(output);
-			output.Write(ReadFile(sFile2));			//写入文件尾
+			output.Write(ReadFile(sFootFile));			//写入文件尾
 		}
 		#endregion
 
@@ -826,7 +825,7 @@ namespace TPI.Web.UI.WebControls
 			string EnCodeDiscFile)
 		{
 			int iFilePage = 0, ik = 0,iSlipPage = 5, j = 0;
-			string strBeginPage = null,strCatalog = null;
+			string strHrefUrl = null,strCatalog = null;
 			string strUrl = ProcessRedictUrl(DownOBJ,RecFileInfo); 
 			if(RecFileInfo.s_FileTitle != null && strUrl.IndexOf("filetitle=")<0)
 				strUrl += "&filetitle=" + HttpUtility.UrlEncode(RecFileInfo.s_FileTitle);
@@ -845,9 +844,9 @@ namespace TPI.Web.UI.WebControls
 				else
 					strCatalog = Convert.ToString(ik * 5 + 1) + "-" + iFilePage.ToString();
 			
-			string sFile1 = m_AppPath + m_Head;
-			string sFile2 = m_AppPath + m_Footer;
-			output.Write(ReadFile(sFile1));			//写入文件头
+			string sHeadFile = m_AppPath + m_Head;
+			string sFootFile = m_AppPath + m_Footer;
+			output.Write(ReadFile(sHeadFile));			//写入文件头
 	output.Write("<p class=" +m_HeadCSS+ ">&nbsp;&nbsp;" + AutoConvertToBG(RecFileInfo.s_FileTitle) + "</p>");
 			WriteTableStart(output,"96%",表格cellpadding象素,表格cellspacing象素);
 
@@ -855,7 +854,7 @@ namespace TPI.Web.UI.WebControls
 			bool even = false;
 			for(int i=0;i<=ik;i++)	//每五页为一段
 			{
-				strBeginPage = strUrl;
+				strHrefUrl = strUrl;
 				if(i*5 == iFilePage)
 				{
 					break;
@@ -871,8 +870,8 @@ namespace TPI.Web.UI.WebControls
 					strCatalog = Convert.ToString(iBeginPage) + "-" + Convert.ToString(iEndPage);
 
 				if(!m_IsIndependentDown)
-				strBeginPage = SetGetFileUrl(strBeginPage, RecFileInfo);
-				strBeginPage += "&filerange=" 
+				strHrefUrl = SetGetFileUrl(strHrefUrl, RecFileInfo);
+				strHrefUrl += "&filerange=" 
 					+ DownOBJ.CodeUtility.urlSetItem(strCatalog,"Filerange",strCatalog)
 					+ "&catalog=" + strCatalog;
 				if(i > 0 && i%iSlipPage == 0)
@@ -890,7 +889,7 @@ namespace TPI.Web.UI.WebControls
 					}
 				}
 				WriteTdStart(output);
-				output.Write("<a class='RollLink' target='_blank' href=\"" + HttpUtility.HtmlEncode(strBeginPage) + "\">");
+				output.Write("<a class='RollLink' target='_blank' href=\"" + HttpUtility.HtmlEncode(strHrefUrl) + "\">");
 				output.Write(strCatalog);
 				output.Write("</a>");
 				WriteTdEnd(output);
@@ -905,7 +904,7 @@ namespace TPI.Web.UI.WebControls
 			
 			WriteTrEnd(output);	//写入一行
 			WriteTableEnd(output);
-			output.Write(ReadFile(sFile2));			//写入文件尾
+			output.Write(ReadFile(sFootFile));			//写入文件尾
 		}
 		#endregion
 
@@ -1036,15 +1035,15 @@ namespace TPI.Web.UI.WebControls
 
 		private CjnStrObject.STR GetCodeUtility()
 		{
-			CjnStrObject.STR m_Utility = null;
+			CjnStrObject.STR objUtility = null;
 			if(HttpContext.Current.Application["CODEUTILITY"] != null)
-				m_Utility = (CjnStrObject.STR)HttpContext.Current.Application["CODEUTILITY"];
+				objUtility = (CjnStrObject.STR)HttpContext.Current.Application["CODEUTILITY"];
 			else
 			{
-				m_Utility = new STRClass();
-				HttpContext.Current.Application["CODEUTILITY"] = m_Utility;
+				objUtility = new STRClass();
+				HttpContext.Current.Application["CODEUTILITY"] = objUtility;
 			}
-			return m_Utility;
+			return objUtility;
 		}
 
 		private void ChangeDownTypeByTName(string TableName)
@@ -1465,17 +1464,17 @@ namespace TPI.Web.UI.WebControls
 			else
 			{
 				strFileName = strFileName.ToLower();
-				char[] s_Field = strFileName.ToCharArray(0,4);
-				bool bNumber = false;
-				foreach(char ss in s_Field)
+				char[] arrPrefix = strFileName.ToCharArray(0,4);
+				bool bNotNumber = false;
+				foreach(char ch in arrPrefix)
 				{
-					if(!char.IsNumber(ss))
+					if(!char.IsNumber(ch))
 					{
-						bNumber = true;
+						bNotNumber = true;
 						break;
 					}
 				}
-				if(!bNumber)
+				if(!bNotNumber)
 					strFileName += ".nh";
 				return strFileName;
 			}
