@@ -607,8 +607,8 @@ namespace TPI.Web.UI.WebControls
 
 			bool bTurnAway = false;
 			bool bDownFlag = false;
-			string sUrl_one = null;
-			string sUrl_two = null;
+			string sPageDown = null;
+			string sUID = null;
 
 			double myPrice = 0.0;
 			string s_DownSpeed = "";
@@ -691,19 +691,19 @@ namespace TPI.Web.UI.WebControls
 				bTurnAway = true;
 			}
 
-			string s = DownOBJ.GetConfigValue("LimitMoneyMsg");
-			if( s == null || s == "")
-				s = "\u3000\u3000如果您不希望每次下载显示此计费信息，请登录用户管理后设定显示计费信息的最低金额限制。";
+			string sLimitMoneyMsg = DownOBJ.GetConfigValue("LimitMoneyMsg");
+			if( sLimitMoneyMsg == null || sLimitMoneyMsg == "")
+				sLimitMoneyMsg = "\u3000\u3000如果您不希望每次下载显示此计费信息，请登录用户管理后设定显示计费信息的最低金额限制。";
 
-			sContent.Append("<br>" +s);
+			sContent.Append("<br>" +sLimitMoneyMsg);
 
 			//只有在集成这个类时，不需要判断
 			if(this.Page.Site == null)
 			{
-				sUrl_one = this.Page.Request.Form["pagedown"];
-				sUrl_two = this.Page.Request.Form["uid"];
+				sPageDown = this.Page.Request.Form["pagedown"];
+				sUID = this.Page.Request.Form["uid"];
 
-				if(sUrl_one != null || sUrl_two != null)
+				if(sPageDown != null || sUID != null)
 					bDownFlag = true;
 			}
 			else
@@ -1252,15 +1252,15 @@ namespace TPI.Web.UI.WebControls
 		private string GetErrReasion(DownLoad.ResponseStatut tConntent)
 		{
 			Uri strRequUrl;
-			string ss = "@{0}|{1}|{2}|{3}|{4}|{5}";
+			string strReason = "@{0}|{1}|{2}|{3}|{4}|{5}";
 			if(tConntent.AbsoluteUri == string.Empty)
 				strRequUrl = this.Page.Request.Url;
 			else
 				strRequUrl = new Uri(tConntent.AbsoluteUri);
 			string content = DownOBJ.RegexDownError(tConntent.ConntentBody);
-			ss= string.Format(ss,strRequUrl.Host,strRequUrl.Port.ToString(),strRequUrl.AbsolutePath,
+			strReason= string.Format(strReason,strRequUrl.Host,strRequUrl.Port.ToString(),strRequUrl.AbsolutePath,
 				tConntent.StatusCode,content,tConntent.StatusDescription);
-			return ss;
+			return strReason;
 		}
 
 		private string RegxFileTitle(string sUrl, string sFileTitle)
